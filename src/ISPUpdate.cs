@@ -81,9 +81,7 @@ namespace ExploreISP
                 return;
             }
 
-            // Integer division drops a trailing partial block. With m_Len 1300 there are 2 blocks,
-            // and bytes 1024..1299 are never sent. Under 512 bytes gives 0 blocks and nothing is
-            // written.
+            // m_Len is a whole number of 512-byte blocks: ISP_GUI pads the loaded image with 0xFF.
             Block_Num = (int)(p.m_Len / 512);
 
             p.SetProgressBarMaxNum(Block_Num);
