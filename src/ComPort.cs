@@ -8,15 +8,11 @@ namespace ExploreISP
     /// </summary>
     public class ComPort
     {
-        /// <summary>
-        /// Baud rate of the bootloader's UART
-        /// </summary>
-        public const int BAUD_RATE = 115200;
+        // Baud rate of the bootloader's UART
+        private const int BAUD_RATE = 115200;
 
-        /// <summary>
-        /// How long ReadData waits for the bytes it asks for, in ms
-        /// </summary>
-        public const int READ_TIMEOUT = 300;
+        // How long ReadData waits for the bytes it asks for, in ms
+        private const int READ_TIMEOUT = 300;
 
         private SerialPort m_SerialItem;
 
