@@ -277,15 +277,20 @@ namespace ExploreISP
 
         private void m_RollbackBn_Click(object sender, EventArgs e)
         {
-            if (LoadFirmwareFile(Path.Combine(Environment.CurrentDirectory, "Rollback_TX.bin")))
-            {
-                StartJob(m_Update.Rollback, true);
-            }
+            StartRollback("Rollback_TX.bin");
         }
 
         private void m_RollbackBn_RX_Click(object sender, EventArgs e)
         {
-            if (LoadFirmwareFile(Path.Combine(Environment.CurrentDirectory, "Rollback_RX.bin")))
+            StartRollback("Rollback_RX.bin");
+        }
+
+        /// <summary>
+        /// Loads the rollback file that Excute wrote into the current directory, and restores it
+        /// </summary>
+        private void StartRollback(string fileName)
+        {
+            if (LoadFirmwareFile(Path.Combine(Environment.CurrentDirectory, fileName)))
             {
                 StartJob(m_Update.Rollback, true);
             }
