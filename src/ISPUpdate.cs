@@ -420,6 +420,7 @@ namespace ExploreISP
 
                 if (!FlashAddr_Setting(0x84, m_FlashAddr, 0x00))
                 {
+                    p.SetVerifyBn(true);
                     p.SetStartBn(true);
                     p.SetStatusInfo("Set addr failed!");
                     p.m_Port.ClosePort();
@@ -479,6 +480,7 @@ namespace ExploreISP
             Thread.Sleep(10);
 
             CmdLine[0] = 0x87;
+            bool Connected = false;
             for (int i = 0; i < 10; i++)
             {
                 p.m_Port.ClearReadBuf();
@@ -501,8 +503,13 @@ namespace ExploreISP
                     p.m_Port.ReadData(ReadBuf, 0, 12);
                     // A zero byte ends the 12 version characters. Bytes 13..19 stay zero.
                     ReadBuf[12] = 0x00;
+                    Connected = true;
                     break;
                 }
+            }
+            if (!Connected)
+            {
+                return false;
             }
 
             // Get version

@@ -121,9 +121,11 @@ public class JobTests : IDisposable
     {
         m_Form.LoadFirmwareFile(WriteFile("fw.bin", ISP_GUI.TX_FILE_HEAD, Image(512, 3)));
         string silent = StartProcess("-c \"import os, time; m, s = os.openpty(); print(os.ttyname(s), flush=True); time.sleep(60)\"");
+        string noBootMode = StartProcess("-c \"import os, tty; m, s = os.openpty(); tty.setraw(s); print(os.ttyname(s), flush=True); [os.write(m, c) for c in iter(lambda: os.read(m, 1), b'') if c == b'\\x81']\"");
 
         Assert.Equal("Fail to open COM port!", Run(Path.Combine(m_Dir, "no-such-port"), "Fail to open COM port!", "m_StartBn"));
         Assert.Equal("Boot connect failed!", Run(silent, "Boot connect failed!", "m_StartBn"));
+        Assert.Equal("Boot connect failed!", Run(noBootMode, "Boot connect failed!", "m_StartBn"));
         Assert.Equal("Fail to open COM port!", Run("", "Fail to open COM port!", "m_VerifyBn"));
     }
 
