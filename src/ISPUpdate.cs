@@ -135,11 +135,11 @@ namespace ExploreISP
                         string RollbackFirmware_Filename;
                         if (p.FirmwareFIleType == true)     // TX
                         {
-                            RollbackFirmware_Filename = "AT-HDR-EX-70-2PS-TX";
+                            RollbackFirmware_Filename = ISP_GUI.TX_FILE_HEAD;
                         }
                         else    //RX
                         {
-                            RollbackFirmware_Filename = "AT-HDR-EX-70-2PS-RX";
+                            RollbackFirmware_Filename = ISP_GUI.RX_FILE_HEAD;
                         }
 
                         // write filename to firmware
