@@ -143,17 +143,13 @@ namespace ExploreISP
                         }
 
                         // write filename to firmware
-                        byte[] asciiBytes = new byte[20];
-                        // GetBytes returns a new 19-byte array, replacing the 20-byte one
-                        // allocated above.
-                        asciiBytes = Encoding.ASCII.GetBytes(RollbackFirmware_Filename);
+                        byte[] asciiBytes = Encoding.ASCII.GetBytes(RollbackFirmware_Filename);
 
                         // Both names are exactly 19 ASCII characters, so the header length matches
                         // the name. One 512-byte data block becomes a 531-byte rollback buffer.
                         p.RollbackFileLength = RollbackFileLength + 19;           // 19 is the filename length, each file save the filename at the head
                         p.GetRollbackIsDone = true;
 
-                        p.RollbackFirmwareBuffer = null;
                         p.RollbackFirmwareBuffer = new byte[p.RollbackFileLength];
 
                         // Combined the paranoid firmware and the filename together
@@ -188,20 +184,13 @@ namespace ExploreISP
                 // The file goes into the process's current directory. Rollback_FileName starts
                 // with a backslash, so plain concatenation forms the path. FileMode.Create
                 // overwrites an earlier backup of the same type.
-                string str = System.Environment.CurrentDirectory;
-                str = str + p.Rollback_FileName;
-                FileStream fs = new FileStream(str, FileMode.Create);
-                try
+                string str = Environment.CurrentDirectory + p.Rollback_FileName;
+                using (FileStream fs = new FileStream(str, FileMode.Create))
                 {
                     BinaryWriter bw = new BinaryWriter(fs);
                     bw.Write(p.RollbackFirmwareBuffer);
                     bw.Close();
                     fs.Close();
-                }
-                finally
-                {
-                    if (fs != null)
-                        ((IDisposable)fs).Dispose();
                 }
 
                 p.SetStatusInfo("Get rollback firmware succeed");
@@ -372,7 +361,6 @@ namespace ExploreISP
         /// </summary>
         public void Verify()
         {
-            string s = "";
             int Block_Num = 0;
             if (p.m_Port.IsOpen())
             {
@@ -428,10 +416,9 @@ namespace ExploreISP
                 }
                 if (!Bank0_Read(i))
                 {
-                    s = "Verify block" + (i + 1) + " failed!";
                     p.SetVerifyBn(true);
                     p.SetStartBn(true);
-                    p.SetStatusInfo(s);
+                    p.SetStatusInfo("Verify block" + (i + 1) + " failed!");
                     p.m_Port.ClosePort();
                     return;
                 }
@@ -513,12 +500,9 @@ namespace ExploreISP
             }
 
             // Get version
-            System.Text.Encoding asciiEncoding = System.Text.Encoding.Default;
             // Encoding.Default is the system ANSI code page. All 20 bytes are decoded, so the
             // string carries trailing zero characters.
-            string s = asciiEncoding.GetString(ReadBuf);
-
-            p.SetVersionInfo(s);
+            p.SetVersionInfo(Encoding.Default.GetString(ReadBuf));
 
             return true;
         }
@@ -538,7 +522,7 @@ namespace ExploreISP
             {
                 p.m_Port.SendData(TxBuf, 0, 3);
                 // The 50 ms pause lets the echo arrive before the 3-byte read.
-                System.Threading.Thread.Sleep(50);
+                Thread.Sleep(50);
                 p.m_Port.ReadData(temp_buf, 0, 3);
 
                 // check rx
