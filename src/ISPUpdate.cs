@@ -93,7 +93,7 @@ namespace ExploreISP
                 return;
             }
 
-            // Read paranoid firmware
+            // Read current firmware
             if (p.ROLLBACK_Flag == false && p.PassRollbackModeFlag == false)
             {
 
@@ -152,7 +152,7 @@ namespace ExploreISP
 
                         p.RollbackFirmwareBuffer = new byte[p.RollbackFileLength];
 
-                        // Combined the paranoid firmware and the filename together
+                        // Combined the current firmware and the filename together
                         Array.Copy(asciiBytes, p.RollbackFirmwareBuffer, 19);
                         Array.Copy(RollbackFirmwareBuffer, 0, p.RollbackFirmwareBuffer, 19, RollbackFileLength);
 
@@ -512,7 +512,7 @@ namespace ExploreISP
         /// </summary>
         private bool FlashAddr_Setting(byte H_Addr, byte M_Addr, byte L_Addr)
         {
-            byte[] temp_buf = new byte[5];
+            byte[] RxBuf = new byte[5];
             byte[] TxBuf = new byte[3];
 
             TxBuf[0] = H_Addr;
@@ -523,10 +523,10 @@ namespace ExploreISP
                 p.m_Port.SendData(TxBuf, 0, 3);
                 // The 50 ms pause lets the echo arrive before the 3-byte read.
                 Thread.Sleep(50);
-                p.m_Port.ReadData(temp_buf, 0, 3);
+                p.m_Port.ReadData(RxBuf, 0, 3);
 
                 // check rx
-                if ((temp_buf[0] != TxBuf[0]) || (temp_buf[1] != TxBuf[1]) || (temp_buf[2] != TxBuf[2]))
+                if ((RxBuf[0] != TxBuf[0]) || (RxBuf[1] != TxBuf[1]) || (RxBuf[2] != TxBuf[2]))
                 {
                     return false;	// error
                 }
@@ -673,8 +673,8 @@ namespace ExploreISP
 
         private byte GetRollbackFirmware(int index)
         {
-            uint m = 0;
-            byte[] ReadBuf1 = new byte[2];
+            uint BlankCount = 0;
+            byte[] AckBuf = new byte[2];
             byte[] CmdLine = new byte[2];
             CmdLine[0] = 0x85;
 
@@ -682,9 +682,9 @@ namespace ExploreISP
             {
                 // send 0x85
                 p.m_Port.SendData(CmdLine, 0, 1);
-                p.m_Port.ReadData(ReadBuf1, 0, 1);
+                p.m_Port.ReadData(AckBuf, 0, 1);
                 // RX 0x85 ?
-                if (ReadBuf1[0] != 0x85)
+                if (AckBuf[0] != 0x85)
                 {
                     return 0;
                 }
@@ -707,26 +707,26 @@ namespace ExploreISP
                 }
 
                 // RX 0x5A ?
-                p.m_Port.ReadData(ReadBuf1, 0, 1);
-                if (ReadBuf1[0] != 0x5A)
+                p.m_Port.ReadData(AckBuf, 0, 1);
+                if (AckBuf[0] != 0x5A)
                 {
                     return 0;
                 }
 
                 // Check the all data is 0xff (blank) or not
-                // To find the end of the paranoid firmware
+                // To find the end of the current firmware
 
                 for (int i = 0; i < 512; i++)
                 {
                     if(ReadBuf[i] == 0xff)
                     {
-                        m += 1;
+                        BlankCount += 1;
                     }
                 }
 
                 // Only a block of 512 0xFF bytes ends the read. A single byte that differs makes
                 // it a data block.
-                if (m == 512)
+                if (BlankCount == 512)
                 {
                     // Rollback firmware is done because the read buffer is all 0xff
                     return 2;
