@@ -130,12 +130,13 @@ public class JobTests : IDisposable
     }
 
     /// <summary>
-    /// Types the port, clicks the buttons and pumps messages until the status reads finalStatus
-    /// and the port is closed, or 30 s pass. Returns the status.
+    /// Types the port, clears the status, clicks the buttons and pumps messages until the status
+    /// reads finalStatus and the port is closed, or 30 s pass. Returns the status.
     /// </summary>
     private string Run(string port, string finalStatus, params string[] buttons)
     {
         Find("m_ComPortBox").Text = port;
+        Find("m_StatusLabel").Text = "";
         foreach (string button in buttons)
         {
             ((Button)Find(button)).PerformClick();
